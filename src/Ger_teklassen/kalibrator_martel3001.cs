@@ -142,8 +142,6 @@ namespace Geraete.Geräteklassen
 
             string helfer;
             double wert = 0;
-            // setze Messfunktion
-            write_read("ISO_MEAS DCI");
             // wert ausgeben
             helfer = write_read("VAL?");
             //filtert wert heraus

@@ -138,10 +138,8 @@ namespace Geraete.Geräteklassen
             {
                 iChannel.Function = KikusuiPlzFunctionEnum.KikusuiPlzFunctionModeCC;
                 iChannel.CurrentRange = KikusuiPlzRangeTypeEnum.KikusuiPlzRangeMedium;
-                // berechne leitwert
-                double wert_out = 1 / wert;
                 // Wert setzen
-                iChannel.Conductance = wert_out;
+                iChannel.Current = wert;
                 return true;
             }
             else

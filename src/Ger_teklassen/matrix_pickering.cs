@@ -118,7 +118,7 @@ namespace Geraete.Geräteklassen
             {
             PiplxModule.OpCrosspoint(session, cardnum, 1, y, x1, verbinden);
             short state = new short();
-            PiplxModule.ViewCrosspoint(session, cardnum, 1, x1, y, ref state);
+            PiplxModule.ViewCrosspoint(session, cardnum, 1, y, x1, ref state);
             // state == verbuinden , so ist der crosspoint in dem gewünschetn state
             // ließt crosspoint aus um sicherzustellen, dass dieser im gegwünschten state ist
             if (state == verbinden)

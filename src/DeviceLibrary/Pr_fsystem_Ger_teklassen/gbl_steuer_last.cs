@@ -1,4 +1,5 @@
 using Pruefsystem_allg;
+using Geraete.Geräteklassen;
 
 namespace Prüfsystem.Geräteklassen
 {

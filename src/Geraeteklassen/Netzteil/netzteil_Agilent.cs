@@ -199,7 +199,7 @@ namespace Geraete.Geräteklassen
         public double get_curr_mess()
         {
 
-            string temp = SocketSendReceive($"MEAS:CURR?\n").ToString();
+            string temp = SocketSendReceive($"MEAS:CURR?\n").ToString().Replace('.', ',');
             double strom = System.Convert.ToDouble(temp);
             if (strom < 0 && strom > -0.01)
             {

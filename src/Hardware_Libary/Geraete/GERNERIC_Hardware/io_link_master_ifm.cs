@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Text.Json;
-using Common.Http;
+using static Common.Http;
 using Common.Extensions;
 
 

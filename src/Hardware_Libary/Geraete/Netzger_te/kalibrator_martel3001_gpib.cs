@@ -123,7 +123,6 @@ namespace Geraete.Geräteklassen
                 write("ISO_MEAS DC100V");
             string e_st = "";
             double strom = 0;
-            write_read("ISO_MEAS DCI");
             e_st = write_read("VAL?").Split(',')[0];
             strom = double.Parse(e_st, CultureInfo.InvariantCulture);
             return strom;

@@ -274,8 +274,8 @@ namespace Geraete.Global
         public double get_Curr_output(int kanal)
         {
             allg.debug_log += "netzteil get_Curr_output CH: " + kanal.ToString();
-            if (agi_netzteil1 != null && kanal != 0) return agi_netzteil1.get_curr_mess();
-            else if (agi_netzteil2 != null && kanal != 0) return agi_netzteil2.get_curr_mess();
+            if (agi_netzteil1 != null && kanal == 1) return agi_netzteil1.get_curr_mess();
+            else if (agi_netzteil2 != null && kanal == 2) return agi_netzteil2.get_curr_mess();
             else if (tti_dual != null && kanal != 0) return tti_dual.get_curr_mess(kanal);
             else if (tti_sing1 != null && kanal == 1) return tti_sing1.get_curr_mess(1);
             else if (tti_sing2 != null && kanal == 2) return tti_sing2.get_curr_mess(1);
@@ -289,8 +289,8 @@ namespace Geraete.Global
         public double get_Volt_output(int kanal)
         {
             allg.debug_log += "netzteil get_Volt_output CH: " + kanal.ToString();
-            if (agi_netzteil1 != null && kanal != 0) return agi_netzteil1.get_volt_mess();
-            else if (agi_netzteil2 != null && kanal != 0) return agi_netzteil2.get_volt_mess();
+            if (agi_netzteil1 != null && kanal == 1) return agi_netzteil1.get_volt_mess();
+            else if (agi_netzteil2 != null && kanal == 2) return agi_netzteil2.get_volt_mess();
             else if (tti_dual != null && kanal != 0) return tti_dual.get_volt_mess(kanal);
             else if (tti_sing1 != null && kanal == 1) return tti_sing1.get_volt_mess(1);
             else if (tti_sing2 != null && kanal == 2) return tti_sing2.get_volt_mess(1);
