@@ -9,6 +9,9 @@ namespace Pickering.Picmlx.Interop
     {
         private static int letzte_session = 0;
 
+        /// <summary>Die zuletzt geöffnete Session (damit ein Test die Koppelpunkte mit ViewCrosspoint nachsehen kann).</summary>
+        public static int neueste_session { get { return letzte_session; } }
+
         public static int Connect(int bus, string address, int port, int timeout, ref int session)
         {
             session = System.Threading.Interlocked.Increment(ref letzte_session);
