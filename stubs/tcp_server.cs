@@ -21,7 +21,8 @@ namespace Stubs
         {
             this.modell = modell;
             listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            if (port != 0) // feste Ports gleich wieder belegbar
+                listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Start();
             this.port = ((IPEndPoint)listener.LocalEndpoint).Port;
             new Thread(annehmen) { IsBackground = true }.Start();
