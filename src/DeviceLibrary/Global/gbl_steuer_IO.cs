@@ -883,7 +883,7 @@ namespace Geraete.Global
                         matrix.set_port(matrix.get_y(matrix.get_x_pin("BU_IN_PIN2"), matrix.get_x_pin("U1_LO")), matrix.get_x_pin("BU_IN_PIN2"), matrix.get_x_pin("U1_LO"), false);
                     }
 
-                    if (matrix.check_verbindung(matrix.get_x_pin("U1_HI"), matrix.get_x_pin("BU_IN_PIN2")) == false)
+                    if (matrix.check_verbindung(matrix.get_x_pin("U1_HI"), matrix.get_x_pin("BU_IN_PIN2")) == true)
                     {
                         matrix.set_port(matrix.get_y(matrix.get_x_pin("BU_IN_PIN2"), matrix.get_x_pin("U1_HI")), matrix.get_x_pin("BU_IN_PIN2"), matrix.get_x_pin("U1_HI"), false);
                         matrix.set_port(matrix.get_y(matrix.get_x_pin("BU_IN_PIN1"), matrix.get_x_pin("U1_LO")), matrix.get_x_pin("BU_IN_PIN1"), matrix.get_x_pin("U1_LO"), false);
