@@ -5,12 +5,9 @@
 // Eine unbekannte Adresse oder ein nicht vorhandener Parameter bekommt einen Code ungleich 200.
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using System.Threading;
 
 namespace Stubs
 {
@@ -26,42 +23,20 @@ namespace Stubs
     {
         public readonly Dictionary<int, io_link_port> ports = new Dictionary<int, io_link_port>();
         public double versorgung_mv = 24000;
-        private readonly TcpListener listener;
+        private readonly tcp_server server;
 
         public io_link_master_standin(int port = 80)
         {
             for (int i = 1; i <= 8; i++) ports[i] = new io_link_port();
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            listener.Start();
-            new Thread(annehmen) { IsBackground = true }.Start();
-        }
-
-        private void annehmen()
-        {
-            while (true)
+            server = new tcp_server(port, stream =>
             {
-                TcpClient client;
-                try { client = listener.AcceptTcpClient(); }
-                catch { return; }
-                new Thread(() =>
-                {
-                    using (client)
-                    {
-                        try
-                        {
-                            var stream = client.GetStream();
-                            http_anfrage anfrage = http_anfrage.lesen(stream);
-                            if (anfrage == null) return;
-                            string json;
-                            lock (ports) json = beantworten(anfrage.inhalt);
-                            byte[] daten = http_anfrage.antwort(json, "application/json");
-                            stream.Write(daten, 0, daten.Length);
-                        }
-                        catch { }
-                    }
-                }) { IsBackground = true }.Start();
-            }
+                http_anfrage anfrage = http_anfrage.lesen(stream);
+                if (anfrage == null) return;
+                string json;
+                lock (ports) json = beantworten(anfrage.inhalt);
+                byte[] daten = http_anfrage.antwort(json, "application/json");
+                stream.Write(daten, 0, daten.Length);
+            });
         }
 
         private string beantworten(string anfrage)
@@ -102,6 +77,6 @@ namespace Stubs
             return "{\"cid\":" + cid + ",\"code\":" + code + "}";
         }
 
-        public void Dispose() { listener.Stop(); }
+        public void Dispose() { server.Dispose(); }
     }
 }

@@ -1,5 +1,6 @@
-// Stand-in-Helfer: TCP-Server auf 127.0.0.1, der die empfangenen Zeilen (bis '\n') an ein Gerätemodell gibt
-// und dessen Antworten zurückschreibt. Mehrere Befehle in einem Paket werden einzeln beantwortet.
+// Stand-in-Helfer: TCP-Server auf 127.0.0.1, der jede Verbindung in einem eigenen Thread bedient. Die zeilenweise Form
+// gibt die empfangenen Zeilen (bis '\n') an ein Gerätemodell und schreibt dessen Antworten zurück;
+// mehrere Befehle in einem Paket werden einzeln beantwortet.
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -11,15 +12,14 @@ namespace Stubs
     public class tcp_server : IDisposable
     {
         private readonly TcpListener listener;
-        private readonly Func<string, string> modell;
-        private volatile bool laeuft = true;
+        private readonly Action<NetworkStream> bedienen;
 
         public int port { get; }
 
-        /// <summary>Startet den Server; port 0 wählt einen freien Port.</summary>
-        public tcp_server(int port, Func<string, string> modell)
+        /// <summary>Startet den Server; port 0 wählt einen freien Port. bedienen bekommt den Strom jeder Verbindung.</summary>
+        public tcp_server(int port, Action<NetworkStream> bedienen)
         {
-            this.modell = modell;
+            this.bedienen = bedienen;
             listener = new TcpListener(IPAddress.Loopback, port);
             if (port != 0) // feste Ports gleich wieder belegbar
                 listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
@@ -28,48 +28,55 @@ namespace Stubs
             new Thread(annehmen) { IsBackground = true }.Start();
         }
 
+        /// <summary>Zeilenweiser Server: modell bekommt jede Zeile und gibt die Antwort oder null (keine Antwort).</summary>
+        public tcp_server(int port, Func<string, string> modell) : this(port, stream => zeilen(stream, modell)) { }
+
         private void annehmen()
         {
-            while (laeuft)
+            while (true)
             {
-                Socket client;
-                try { client = listener.AcceptSocket(); }
+                TcpClient client;
+                try { client = listener.AcceptTcpClient(); }
                 catch { return; }
-                new Thread(() => bedienen(client)) { IsBackground = true }.Start();
+                new Thread(() =>
+                {
+                    using (client)
+                    {
+                        try { bedienen(client.GetStream()); }
+                        catch { }
+                    }
+                }) { IsBackground = true }.Start();
             }
         }
 
-        private void bedienen(Socket client)
+        private static void zeilen(NetworkStream stream, Func<string, string> modell)
         {
             var puffer = new StringBuilder();
             byte[] buf = new byte[4096];
-            try
+            int n;
+            while ((n = stream.Read(buf, 0, buf.Length)) > 0)
             {
-                int n;
-                while (laeuft && (n = client.Receive(buf)) > 0)
+                puffer.Append(Encoding.ASCII.GetString(buf, 0, n));
+                string text = puffer.ToString();
+                int ende;
+                while ((ende = text.IndexOf('\n')) >= 0)
                 {
-                    puffer.Append(Encoding.ASCII.GetString(buf, 0, n));
-                    string text = puffer.ToString();
-                    int ende;
-                    while ((ende = text.IndexOf('\n')) >= 0)
+                    string zeile = text.Substring(0, ende).Trim();
+                    text = text.Substring(ende + 1);
+                    string antwort;
+                    lock (modell) antwort = modell(zeile);
+                    if (antwort != null)
                     {
-                        string zeile = text.Substring(0, ende).Trim();
-                        text = text.Substring(ende + 1);
-                        string antwort;
-                        lock (modell) antwort = modell(zeile);
-                        if (antwort != null)
-                            client.Send(Encoding.ASCII.GetBytes(antwort));
+                        byte[] daten = Encoding.ASCII.GetBytes(antwort);
+                        stream.Write(daten, 0, daten.Length);
                     }
-                    puffer.Clear().Append(text);
                 }
+                puffer.Clear().Append(text);
             }
-            catch { }
-            finally { client.Close(); }
         }
 
         public void Dispose()
         {
-            laeuft = false;
             listener.Stop();
         }
     }

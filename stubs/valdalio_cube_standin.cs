@@ -4,11 +4,9 @@
 // ChannelNNNN.x nennt, schaltet diesen Ausgang um (0-7 X0, 8-15 X1) und liefert die Seite. X2/X3 setzt der Test.
 using System;
 using System.Collections.Generic;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 
 namespace Stubs
 {
@@ -16,47 +14,25 @@ namespace Stubs
     {
         /// <summary>Je Seite (100, 101, 102) die Zustände X0 bis X3 mit je 8 Eingängen.</summary>
         public readonly Dictionary<int, bool[][]> ports = new Dictionary<int, bool[][]>();
-        private readonly TcpListener listener;
-        public int port { get; }
+        private readonly tcp_server server;
+        public int port { get { return server.port; } }
 
         public valdalio_cube_standin(int port = 0)
         {
             foreach (int seite in new[] { 100, 101, 102 })
                 ports[seite] = new[] { new bool[8], new bool[8], new bool[8], new bool[8] };
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            this.port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            new Thread(annehmen) { IsBackground = true }.Start();
+            server = new tcp_server(port, bedienen);
         }
 
-        private void annehmen()
+        private void bedienen(NetworkStream stream)
         {
-            while (true)
+            http_anfrage anfrage;
+            while ((anfrage = http_anfrage.lesen(stream)) != null)
             {
-                TcpClient client;
-                try { client = listener.AcceptTcpClient(); }
-                catch { return; }
-                new Thread(() => bedienen(client)) { IsBackground = true }.Start();
-            }
-        }
-
-        private void bedienen(TcpClient client)
-        {
-            using (client)
-            {
-                try
-                {
-                    var stream = client.GetStream();
-                    http_anfrage anfrage;
-                    while ((anfrage = http_anfrage.lesen(stream)) != null)
-                    {
-                        string parameter = anfrage.methode == "POST" ? anfrage.inhalt : anfrage.pfad.Substring(anfrage.pfad.IndexOf('?') + 1);
-                        byte[] daten;
-                        lock (ports) daten = http_anfrage.antwort(seite(parameter, anfrage.methode == "POST"), "text/html");
-                        stream.Write(daten, 0, daten.Length);
-                    }
-                }
-                catch { }
+                string parameter = anfrage.methode == "POST" ? anfrage.inhalt : anfrage.pfad.Substring(anfrage.pfad.IndexOf('?') + 1);
+                byte[] daten;
+                lock (ports) daten = http_anfrage.antwort(seite(parameter, anfrage.methode == "POST"), "text/html");
+                stream.Write(daten, 0, daten.Length);
             }
         }
 
@@ -78,6 +54,6 @@ namespace Stubs
             return html.Append("</table></form></body></html>\n").ToString();
         }
 
-        public void Dispose() { listener.Stop(); }
+        public void Dispose() { server.Dispose(); }
     }
 }

@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using Geraete.Geräteklassen;
 using Geraete.Global;
 using NationalInstruments.NI4882;
@@ -13,40 +11,13 @@ namespace Geraete.Tests
     /// <summary>Multimeter über gbl_steuer_multimeter: die Kanäle 108, 106 und 105 werden über gbl_steuer_IO (Matrix und Last) geführt.</summary>
     [de_kultur]
     [Collection("feste_ports")]
-    public class multimeter_tests : IDisposable
+    public class multimeter_tests : matrix_io_aufbau
     {
-        private readonly matrix_torrara_standin matrix_standin = new matrix_torrara_standin();
-        private readonly kikusui_lxi_standin last_standin = new kikusui_lxi_standin();
-        private readonly List<x_pin> pinliste = pins.lxi();
-        private readonly gbl_steuer_matrix matrix;
-        private readonly last_kikusui_lxi lxi = new last_kikusui_lxi("127.0.0.1");
-        private readonly gbl_steuer_last last;
-        private readonly gbl_steuer_IO io;
         private readonly multimeter_modell keithley = new multimeter_modell("KEITHLEY INSTRUMENTS INC.,MODEL 2000,0000000,A01");
 
         public multimeter_tests()
         {
-            var allg = new allgemein();
-            matrix = new gbl_steuer_matrix(allg, new matrix_torrara("127.0.0.1"), pinliste);
-            matrix.connect();
-            lxi.connect();
-            last = new gbl_steuer_last(allg, lxi);
-            io = new gbl_steuer_IO(allg, new file_handler(), 0, matrix, last);
             lock (Device.bus) Device.bus[(0, 16)] = keithley;
-        }
-
-        public void Dispose()
-        {
-            matrix.disconnect();
-            lxi.disconnect();
-            matrix_standin.Dispose();
-            last_standin.Dispose();
-        }
-
-        private bool verbunden(string pin1, string pin2)
-        {
-            int x1 = pinliste.First(p => p.name == pin1).nr, x2 = pinliste.First(p => p.name == pin2).nr;
-            return Enumerable.Range(1, 8).Any(y => matrix_standin.verbunden(x1, y) && matrix_standin.verbunden(x2, y));
         }
 
         [Fact]
@@ -55,7 +26,6 @@ namespace Geraete.Tests
             var kei = new keithley_gpib(0, 16, 0);
             Assert.True(kei.open_socket());
             var dmm = new gbl_steuer_multimeter(kei, io, last);
-            string fehler = "";
             keithley.eingang["VOLT:DC"] = 23.5;
 
             io.set_bitmuster_DI("11111110", "11111111");
@@ -109,10 +79,8 @@ namespace Geraete.Tests
             Assert.Equal(11.5, dmm.get_volt(108, 100));
             Assert.True(verbunden("DMM_U_HI", "BU_0_PIN1"));
             Assert.False(verbunden("ELAST_HI", "BU_0_PIN1"));
-            double u = 0;
-            last.get_spannung(ref u);
-            Assert.False(last_standin.last.ein);
-            Assert.Equal(1.0 / 150, last_standin.last.leitwert, 6);
+            Assert.False(last_zustand().ein);
+            Assert.Equal(1.0 / 150, last_zustand().leitwert, 6);
 
             standin.dmm.eingang["VOLT:DC"] = 0.00008;
             Assert.Equal(0, dmm.get_volt(101, 1));
