@@ -14,10 +14,8 @@ namespace Stubs
 
         public override string befehl(string zeile)
         {
-            string[] teile = zeile.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-            if (teile.Length == 0) return null;
-            string arg = teile.Length > 1 ? teile[1].Trim() : "";
-            switch (teile[0].ToUpperInvariant())
+            if (!zerlegen(zeile, out string cmd, out string arg)) return null;
+            switch (cmd)
             {
                 case "*IDN?": return "KIKUSUI,PLZ164WA,00000000,1.00\n";
                 case "MEAS:CURR?": return zahl(last.strom(), "0.00000") + "\n";

@@ -23,10 +23,8 @@ namespace Stubs
 
         public override string befehl(string zeile)
         {
-            string[] teile = zeile.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-            if (teile.Length == 0) return null;
-            string arg = teile.Length > 1 ? teile[1].Trim() : "";
-            switch (teile[0].ToUpperInvariant())
+            if (!zerlegen(zeile, out string cmd, out string arg)) return null;
+            switch (cmd)
             {
                 case "*IDN?": return "MARTEL,3001,000000,1.00\n";
                 case "VAL?":

@@ -30,10 +30,7 @@ namespace Stubs
 
         public override string befehl(string zeile)
         {
-            string[] teile = zeile.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-            if (teile.Length == 0) return null;
-            string cmd = teile[0].ToUpperInvariant();
-            string arg = teile.Length > 1 ? teile[1] : "";
+            if (!zerlegen(zeile, out string cmd, out string arg)) return null;
             switch (cmd)
             {
                 case "VOLT": kanal.spannung = lies_zahl(arg); return null;
@@ -64,10 +61,7 @@ namespace Stubs
 
         public override string befehl(string zeile)
         {
-            string[] teile = zeile.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-            if (teile.Length == 0) return null;
-            string cmd = teile[0].ToUpperInvariant();
-            string arg = teile.Length > 1 ? teile[1] : "";
+            if (!zerlegen(zeile, out string cmd, out string arg)) return null;
             if (cmd == "*IDN?") return "THURLBY THANDAR, CPX400DP, 0, 1.00\r\n";
             if (cmd == "*RST") { kanal[0].reset(); kanal[1].reset(); return null; }
 
@@ -106,10 +100,7 @@ namespace Stubs
 
         public override string befehl(string zeile)
         {
-            string[] teile = zeile.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-            if (teile.Length == 0) return null;
-            string cmd = teile[0].ToUpperInvariant();
-            string arg = teile.Length > 1 ? teile[1].Trim() : "";
+            if (!zerlegen(zeile, out string cmd, out string arg)) return null;
             netzteil_kanal k = kanal[gewaehlt];
             switch (cmd)
             {
