@@ -15,11 +15,12 @@ namespace Geraete.Tests
             using var standin = new valdalio_cube_standin();
             standin.ports[101][0][0] = true;
             standin.ports[101][1][7] = true;
+            standin.ports[101][0][5] = standin.ports[101][1][5] = true;
             var cube = new valdalio_cube("127.0.0.1", standin.port, false, 0);
 
             Assert.Equal("Verbindung hergestellt", cube.open_socket());
             Assert.True(cube.get_verbunden());
-            Assert.False(standin.ports[101][0][0] || standin.ports[101][1][7]);
+            Assert.False(standin.ports[101][0][0] || standin.ports[101][1][7] || standin.ports[101][0][5] || standin.ports[101][1][5]);
 
             cube.set_output(0, 3, true, 1);
             cube.set_output(0, 3, true, 1);

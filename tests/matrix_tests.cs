@@ -91,6 +91,7 @@ namespace Geraete.Tests
         {
             var matrix = new gbl_steuer_matrix(allg, new matrix_pickering("127.0.0.1", 1024), pins.lxi());
             matrix.connect();
+            Assert.True(matrix.reset_matrix());
             int session = PicmlxModule.neueste_session;
             Assert.Equal("100", matrix.ident());
 

@@ -16,10 +16,12 @@ namespace Geraete.Tests
         {
             using var tti = new netzteil_tti_standin();
             tti.kanal[0].last_ohm = 100;
-            var netzteil = new gbl_steuer_netzteil(allg, new netzteil_tti("127.0.0.1", tti.port));
+            var geraet = new netzteil_tti("127.0.0.1", tti.port);
+            var netzteil = new gbl_steuer_netzteil(allg, geraet);
             netzteil.connect();
 
             netzteil.set_volt(24.0, 12.0);
+            Assert.True(geraet.waitVolt_output(1, 24));
             netzteil.set_curr(0.5, 0.5);
             netzteil.set_output(true, false);
             netzteil.waitVolt_output(24, 0);
@@ -44,10 +46,12 @@ namespace Geraete.Tests
             using var agi2 = new netzteil_agilent_standin();
             agi1.kanal.last_ohm = 10;
             agi2.kanal.last_ohm = 10;
-            var netzteil = new gbl_steuer_netzteil(allg, new netzteil_agilent("127.0.0.1", agi1.port), new netzteil_agilent("127.0.0.1", agi2.port));
+            var geraet1 = new netzteil_agilent("127.0.0.1", agi1.port);
+            var netzteil = new gbl_steuer_netzteil(allg, geraet1, new netzteil_agilent("127.0.0.1", agi2.port));
             netzteil.connect();
 
             netzteil.setSpannung(5, 1);
+            Assert.True(geraet1.waitVolt(5));
             netzteil.setSpannung(7, 2);
             netzteil.setStrom(1, 1);
             netzteil.setStrom(0.2, 2);
@@ -101,7 +105,8 @@ namespace Geraete.Tests
         public void hmp4040_ueberspannung_legt_zwei_kanaele_in_reihe()
         {
             using var hmp = new netzteil_hmp4040_standin();
-            var netzteil = new gbl_steuer_netzteil(allg, new netzteil_hmp4040("127.0.0.1", hmp.port));
+            var geraet = new netzteil_hmp4040("127.0.0.1", hmp.port);
+            var netzteil = new gbl_steuer_netzteil(allg, geraet);
             netzteil.connect();
 
             netzteil.set_volt(30.0, 20.0, true);
@@ -111,6 +116,7 @@ namespace Geraete.Tests
             Assert.Equal(new[] { 0.5, 0.25, 0.5, 0.25 }, System.Array.ConvertAll(hmp.kanal, k => k.strom_grenze));
 
             netzteil.set_volt(12.0, 5.0);
+            Assert.True(geraet.waitVolt_output(1, 12));
             netzteil.set_curr(1.0, 6.0);
             netzteil.get_Volt_output(1);
             Assert.Equal(new[] { 12.0, 5, 15, 10 }, System.Array.ConvertAll(hmp.kanal, k => k.spannung));

@@ -103,6 +103,7 @@ namespace Geraete.Geräteklassen
 
         public bool M_reset_matrix() // Matrix auf start Schaltung zurücksetzen
         {
+            PiplxModule.OpenSpecifiedCard(session, 0, 5, ref cardnum);
             if (PiplxModule.ClearCard(session, cardnum) == 0)
                 return true;
             return false;

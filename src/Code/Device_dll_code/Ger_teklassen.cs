@@ -687,7 +687,7 @@ namespace Geraete.Geräteklassen
                 set_output(1, 4, false, 1);
                 set_output(1, 6, false, 1);
                 set_output(1, 7, false, 1);
-                set_output(1, 8, false, 1);
+                set_output(1, 5, false, 1);
 
                 set_output(0, 0, false, 1);
                 set_output(0, 1, false, 1);
@@ -696,7 +696,7 @@ namespace Geraete.Geräteklassen
                 set_output(0, 4, false, 1);
                 set_output(0, 6, false, 1);
                 set_output(0, 7, false, 1);
-                set_output(0, 8, false, 1);
+                set_output(0, 5, false, 1);
                 
 
             }
@@ -709,7 +709,7 @@ namespace Geraete.Geräteklassen
                 set_output(1, 4, false, 2);
                 set_output(1, 6, false, 2);
                 set_output(1, 7, false, 2);
-                set_output(1, 8, false, 2);
+                set_output(1, 5, false, 2);
 
                 set_output(0, 0, false, 2);
                 set_output(0, 1, false, 2);
@@ -718,7 +718,7 @@ namespace Geraete.Geräteklassen
                 set_output(0, 4, false, 2);
                 set_output(0, 6, false, 2);
                 set_output(0, 7, false, 2);
-                set_output(0, 8, false, 2);
+                set_output(0, 5, false, 2);
             }
         }
         /// <summary>

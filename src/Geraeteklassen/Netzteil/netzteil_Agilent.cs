@@ -175,12 +175,12 @@ namespace Geraete.Geräteklassen
 
         public double get_volt()
         {
-            return double.Parse(SocketSendReceive("VOLT?\n").ToString());
+            return double.Parse(SocketSendReceive("VOLT?\n").ToString().Replace('.', ','));
         }
 
         public double get_curr()
         {
-            return double.Parse(SocketSendReceive("CURR?\n").ToString());
+            return double.Parse(SocketSendReceive("CURR?\n").ToString().Replace('.', ','));
         }
 
         public double get_volt_mess()

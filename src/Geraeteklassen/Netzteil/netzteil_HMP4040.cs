@@ -199,13 +199,13 @@ namespace Geraete.Geräteklassen
         public double get_volt(int kanal)
         {
             set_kanal(kanal);
-            return System.Convert.ToDouble(SocketSendReceive("VOLT?\n").ToString().Substring(3).Replace("\n", "").Replace('.', ','));
+            return System.Convert.ToDouble(SocketSendReceive("VOLT?\n").ToString().Replace("\n", "").Replace('.', ','));
         }
 
         public double get_curr(int kanal)
         {
             set_kanal(kanal);
-            return System.Convert.ToDouble(SocketSendReceive("CURR?\n").ToString().Substring(3).Replace("\n", "").Replace('.', ','));
+            return System.Convert.ToDouble(SocketSendReceive("CURR?\n").ToString().Replace("\n", "").Replace('.', ','));
         }
 
         public double get_volt_mess(int kanal)

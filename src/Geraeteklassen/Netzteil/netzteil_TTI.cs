@@ -186,12 +186,12 @@ namespace Geraete.Geräteklassen
 
         public double get_volt(int kanal)
         {
-            return double.Parse(SocketSendReceive($"V{kanal}?\n").ToString().Substring(3).Replace("\n", ""));
+            return double.Parse(SocketSendReceive($"V{kanal}?\n").ToString().Substring(3).Replace("\n", "").Replace('.', ','));
         }
 
         public double get_curr(int kanal)
         {
-            return double.Parse(SocketSendReceive($"I{kanal}?\n").ToString().Substring(3).Replace("\n", ""));
+            return double.Parse(SocketSendReceive($"I{kanal}?\n").ToString().Substring(3).Replace("\n", "").Replace('.', ','));
         }
 
         public double get_volt_mess(int kanal)
