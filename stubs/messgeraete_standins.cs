@@ -3,6 +3,7 @@
 // auf jede Messabfrage mit dem Wert, den der Test für diese Funktion angelegt hat.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Stubs
 {
@@ -12,6 +13,8 @@ namespace Stubs
         public readonly Dictionary<string, double> eingang = new Dictionary<string, double>();
         /// <summary>Die zuletzt eingestellte Messfunktion.</summary>
         public string funktion = "VOLT:DC";
+        /// <summary>Eingestellter Messbereich je Messfunktion (SENS:...:RANG n); einen Bereich, der keine Zahl ist, verwirft das Gerät.</summary>
+        public readonly Dictionary<string, double> bereich = new Dictionary<string, double>();
         private readonly string idn;
 
         public multimeter_modell(string idn) { this.idn = idn; }
@@ -29,7 +32,12 @@ namespace Stubs
             {
                 string z = teil.Trim().TrimStart(':').ToUpperInvariant();
                 if (z == "*IDN?") antwort = idn + "\n";
-                else if (z.StartsWith("*RST")) funktion = "VOLT:DC";
+                else if (z == "*RST") funktion = "VOLT:DC";
+                else if (z.StartsWith("SENS:") && z.Contains(":RANG") && !z.Contains(":AUTO"))
+                {
+                    if (double.TryParse(z.Substring(z.IndexOf(' ') + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out double b))
+                        bereich[z.Substring(5, z.IndexOf(":RANG") - 5)] = b;
+                }
                 else if (z.StartsWith("SENS:FUNC ")) funktion = z.Substring(10).Trim('\'', '"', ' ');
                 else if (z.StartsWith("MEAS:") && z.Contains('?'))
                 {

@@ -19,7 +19,7 @@ namespace Stubs
         public void reset() { spannung = 0; strom_grenze = 0; ein = false; }
     }
 
-    /// <summary>Agilent-Netzteil (z. B. 6632): VOLT, CURR, OUTP ON|OFF, MEAS:VOLT?, MEAS:CURR?, OUTP?, SYSTEM:VERSION?, *RST?</summary>
+    /// <summary>Agilent-Netzteil (z. B. 6632): VOLT, CURR, OUTP ON|OFF, MEAS:VOLT?, MEAS:CURR?, OUTP?, SYSTEM:VERSION?, *RST</summary>
     public class netzteil_agilent_standin : geraet_modell, IDisposable
     {
         public readonly netzteil_kanal kanal = new netzteil_kanal();
@@ -42,7 +42,7 @@ namespace Stubs
                 case "MEAS:CURR?": return zahl(kanal.mess_strom(), "0.0000") + "\n";
                 case "OUTP?": return (kanal.ein ? "1" : "0") + "\n";
                 case "SYSTEM:VERSION?": return "1997.0\n";
-                case "*RST?": kanal.reset(); return "1\n";
+                case "*RST": kanal.reset(); return null;
                 default: return null;
             }
         }
@@ -88,7 +88,7 @@ namespace Stubs
         public void Dispose() { server.Dispose(); }
     }
 
-    /// <summary>R&amp;S HMP4040 (vier Ausgänge): INSTrument:SELect OUTputn, VOLT, CURR, OUTP ON|OFF, VOLT?, CURR?, MEAS:VOLT?, MEAS:CURR?, *IDN?, *RST?</summary>
+    /// <summary>R&amp;S HMP4040 (vier Ausgänge): INSTrument:SELect OUTputn, VOLT, CURR, OUTP ON|OFF, VOLT?, CURR?, MEAS:VOLT?, MEAS:CURR?, *IDN?, *RST</summary>
     public class netzteil_hmp4040_standin : geraet_modell, IDisposable
     {
         public readonly netzteil_kanal[] kanal = { new netzteil_kanal(), new netzteil_kanal(), new netzteil_kanal(), new netzteil_kanal() };
@@ -116,7 +116,7 @@ namespace Stubs
                 case "MEAS:VOLT?": return zahl(k.mess_spannung()) + "\n";
                 case "MEAS:CURR?": return zahl(k.mess_strom()) + "\n";
                 case "*IDN?": return "HAMEG,HMP4040,000000000,HW50020001/SW2.51\n";
-                case "*RST?": foreach (var kk in kanal) kk.reset(); return null;
+                case "*RST": foreach (var kk in kanal) kk.reset(); return null;
                 default: return null;
             }
         }

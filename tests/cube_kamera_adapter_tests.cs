@@ -51,7 +51,7 @@ namespace Geraete.Tests
             int port;
             using (var frei = new valdalio_cube_standin()) port = frei.port;
             var cube = new valdalio_cube("127.0.0.1", port, true, 0);
-            cube.open_socket();
+            Assert.Equal("Fehler! Verbindung fehlgeschlagen!", cube.open_socket());
             Assert.False(cube.get_verbunden());
         }
     }
@@ -104,6 +104,15 @@ namespace Geraete.Tests
             using (var frei = new torrara_kamera_standin()) port = frei.port;
             Assert.Equal("Fehler! Verbindung fehlgeschlagen!", Assert.Throws<Exception>(() => new torrara_kamera("127.0.0.1", port).connect()).Message);
         }
+
+        [Fact]
+        public void ohne_antwort_ist_der_controller_nicht_verbunden()
+        {
+            using var stumm = new tcp_server(0, zeile => null);
+            var kamera = new torrara_kamera("127.0.0.1", stumm.port);
+            kamera.connect();
+            Assert.False(kamera.get_socket_state());
+        }
     }
 
     [de_kultur]
@@ -141,6 +150,21 @@ namespace Geraete.Tests
 
             adapter.disconnect();
             Assert.False(adapter.get_socket_state());
+            Assert.Equal("null", adapter.get_vers());
+
+            standin.eingaenge = 0b0100_0000_0000_0000;
+            Assert.Equal("Verbindung hergestellt", adapter.connect());
+            warte(() => adapter.get_adapter_state() == 1);
+            adapter.disconnect();
+        }
+
+        [Fact]
+        public void ohne_antwort_ist_der_adapter_nicht_verbunden()
+        {
+            using var stumm = new tcp_server(0, zeile => null);
+            var adapter = new pruef_adapter("127.0.0.1", stumm.port);
+            adapter.connect();
+            warte(() => !adapter.get_socket_state());
             Assert.Equal("null", adapter.get_vers());
         }
 

@@ -58,6 +58,8 @@ namespace Geraete.Tests
 
             var ftp = new Common.Extensions.URL { protokoll = "ftp", host = "127.0.0.1", path = "/" };
             Assert.Throws<ArgumentException>(() => new Http.HttpRequest.Get(ftp));
+            var https = new Common.Extensions.URL { protokoll = "https", host = "127.0.0.1", path = "/" };
+            Assert.Throws<ArgumentException>(() => Http.HttpRequest.Post.Create(https, new byte[0]));
         }
 
         [Fact]

@@ -58,7 +58,8 @@ namespace Geraete.Tests
             Assert.False(verbunden("U2_HI", "BU_0_PIN4"));
             Assert.True(verbunden("DMM_MA_LO", "BU_0_PIN4") && verbunden("DMM_MA_HI", "U2_HI"));
             io.set_strom_di_eingang(false);
-            Assert.True(verbunden("U2_HI", "BU_0_PIN4"));
+            Assert.True(verbunden("U2_HI", "BU_0_PIN4") && verbunden("U2_HI", "BU_IN_PIN3"));
+            Assert.False(verbunden("DMM_MA_HI", "U2_HI") || verbunden("DMM_MA_LO", "BU_0_PIN4"));
 
             io.reset_Xports_DI();
             Assert.False(verbunden("DMM_U_HI", "BU_0_PIN1"));

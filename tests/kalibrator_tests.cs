@@ -57,6 +57,10 @@ namespace Geraete.Tests
             var seriell = new kalibrator_martel3001_serial(allg, standin.port_name);
             kalibrieren(new gbl_steuer_kalibrator(allg, seriell), standin.martel);
             seriell.disconnect();
+            Assert.True(seriell.connect());
+            Assert.False(new kalibrator_martel3001_serial(allg, standin.port_name + "_fehlt").connect()); // kein solcher Port
+            lock (standin.martel) Assert.False(seriell.get_socket_state()); // der Kalibrator antwortet nicht
+            seriell.disconnect();
         }
 
         [Fact]

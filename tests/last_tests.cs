@@ -16,9 +16,10 @@ namespace Geraete.Tests
         [Fact]
         public void lxi_last_zieht_strom_nach_widerstand_und_stromwert()
         {
+            var lxi = new last_kikusui_lxi("127.0.0.1");
+            Assert.Equal(last_kikusui_lxi.Error.CONNECT_FAILED, lxi.connect());
             using var standin = new kikusui_lxi_standin();
             standin.last.quelle_spannung = 24;
-            var lxi = new last_kikusui_lxi("127.0.0.1");
             Assert.Equal(last_kikusui_lxi.Error.OK, lxi.connect());
             var last = new gbl_steuer_last(allg, lxi);
             double strom = 0, spannung = 0;

@@ -140,7 +140,10 @@ namespace Geraete.Tests
             Assert.Equal(1.5, kei.get_volt(101, 10));
             Assert.Equal(100, kei.get_ohm(0, 1000));
             Assert.Equal(0.001, kei.getStromDC(0.01));
+            Assert.Equal(0.01, keithley.bereich["CURR:DC"]);
             Assert.Equal(0.001, kei.getStromDC(0.01, 0, true));
+            kei.reset();
+            Assert.Equal("VOLT:DC", keithley.funktion);
             kei.waitfor();
             kei.disconnect();
 

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Geraete.Geräteklassen;
 using Geraete.Global;
 using Pruefsystem_allg;
@@ -11,6 +12,12 @@ namespace Geraete.Tests
     {
         private static readonly allgemein allg = new allgemein();
 
+        /// <summary>Schaltet den Ausgang des Stand-ins erst nach 300 ms ein, wie ein langsam anlaufendes Netzteil.</summary>
+        private static void spaeter_ein(netzteil_kanal kanal)
+        {
+            Task.Delay(300).ContinueWith(_ => kanal.ein = true);
+        }
+
         [Fact]
         public void tti_dual_versorgt_last_und_schaltet_ab()
         {
@@ -21,8 +28,10 @@ namespace Geraete.Tests
             netzteil.connect();
 
             netzteil.set_volt(24.0, 12.0);
-            Assert.True(geraet.waitVolt_output(1, 24));
             netzteil.set_curr(0.5, 0.5);
+            Assert.False(geraet.waitVolt_output(1, 24));
+            spaeter_ein(tti.kanal[0]);
+            Assert.True(geraet.waitVolt_output(1, 24));
             netzteil.set_output(true, false);
             netzteil.waitVolt_output(24, 0);
 
@@ -51,7 +60,9 @@ namespace Geraete.Tests
             netzteil.connect();
 
             netzteil.setSpannung(5, 1);
-            Assert.True(geraet1.waitVolt(5));
+            Assert.False(geraet1.set_volt_wait(5));
+            spaeter_ein(agi1.kanal);
+            Assert.True(geraet1.set_volt_wait(5));
             netzteil.setSpannung(7, 2);
             netzteil.setStrom(1, 1);
             netzteil.setStrom(0.2, 2);
@@ -87,7 +98,7 @@ namespace Geraete.Tests
             netzteil.set_volt(2, 12.345);
             netzteil.set_curr(1.0, 0.3);
             netzteil.set_output(2, true);
-            Assert.Equal(6.17, netzteil.get_Volt_output(2), 3);
+            Assert.Equal(12.34, netzteil.get_Volt_output(2), 3);
             Assert.Equal(0, netzteil.get_Volt_output(1), 3);
 
             Assert.Equal(12, sing1.kanal[0].spannung);
@@ -116,6 +127,8 @@ namespace Geraete.Tests
             Assert.Equal(new[] { 0.5, 0.25, 0.5, 0.25 }, System.Array.ConvertAll(hmp.kanal, k => k.strom_grenze));
 
             netzteil.set_volt(12.0, 5.0);
+            Assert.False(geraet.waitVolt_output(1, 12));
+            spaeter_ein(hmp.kanal[0]);
             Assert.True(geraet.waitVolt_output(1, 12));
             netzteil.set_curr(1.0, 6.0);
             netzteil.get_Volt_output(1);
@@ -130,7 +143,18 @@ namespace Geraete.Tests
             netzteil.PowerOn(4);
             Assert.Equal(3, netzteil.get_Volt_output(4), 3);
             Assert.Equal(0.25, netzteil.get_Curr_output(4), 3);
+            netzteil.reset();
+            Assert.Equal(0, netzteil.get_Volt_output(4), 3);
             netzteil.disconnect();
+        }
+
+        [Fact]
+        public void ohne_antwort_ist_das_netzteil_nicht_verbunden()
+        {
+            using var stumm = new tcp_server(0, zeile => null);
+            var geraet = new netzteil_agilent("127.0.0.1", stumm.port);
+            geraet.open_socket();
+            Assert.False(geraet.get_socket_state());
         }
 
         [Fact]

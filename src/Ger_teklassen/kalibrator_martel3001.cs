@@ -31,12 +31,13 @@ namespace Geraete.Geräteklassen
             allg.debug_log += "cls_martel3001 connect ";
             try
             {
+                mySerialPort.ReadTimeout = 2000; // nicht endlos auf eine Antwort warten
                 mySerialPort.Open();
                 allg.debug_log += " cls_martel3001 Port Open OK";
                 verbindung = true;
                 return true;
             }
-            catch (IOException ex)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
                 allg.debug_log += " cls_martel3001 Port Open Error: " + ex.Message;
                 return false;
@@ -55,7 +56,7 @@ namespace Geraete.Geräteklassen
                 }
                 catch { }
 
-                mySerialPort = null;
+                mySerialPort = new SerialPort(port, 9600); // geschlossener Port, connect öffnet ihn wieder
                 verbindung = false;
             }
             return true;
@@ -69,7 +70,7 @@ namespace Geraete.Geräteklassen
             }
             string value = "";
             get_idn (ref value);
-            if (value == "null" || value == "timeout")
+            if (value == "null" || value == "timeout" || value == "")
             {
                 return false;
             }
@@ -106,7 +107,7 @@ namespace Geraete.Geräteklassen
             {
                 idn = write_read("*IDN?"); // frage idn ab
             }
-            catch (IOException ex) // Fehler beim Senden
+            catch (Exception ex) when (ex is IOException || ex is TimeoutException) // Fehler beim Senden oder keine Antwort
             {
                 allg.debug_log += "cls_martel3001 get_idn Error: " + ex.Message;
             }

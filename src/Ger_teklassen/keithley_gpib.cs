@@ -121,7 +121,7 @@ namespace Geraete.Geräteklassen
             strom = false;
             try
             {
-                SocketSend(":SENS:VOLT:DC:RANG " + range + "\n"); // Setze Messbereich
+                SocketSend(":SENS:VOLT:DC:RANG " + range.ToString().Replace(',', '.') + "\n"); // Setze Messbereich
                 string value_str = SocketSendReceive("MEAS:VOLT:DC? \n");
                 value_str = value_str.ToString();
                 value_str = value_str.Replace("\n", ""); // entferne \n
@@ -149,7 +149,7 @@ namespace Geraete.Geräteklassen
             strom = false;
             try
             {
-                SocketSend(":SENS:VOLT:AC:RANG " + range + "\n"); // Setze Messbereich
+                SocketSend(":SENS:VOLT:AC:RANG " + range.ToString().Replace(',', '.') + "\n"); // Setze Messbereich
                 string value_str = SocketSendReceive("MEAS:VOLT:AC? \n");
                 value_str = value_str.ToString();
                 value_str = value_str.Replace("\n", ""); // entferne \n
@@ -177,7 +177,7 @@ namespace Geraete.Geräteklassen
             strom = false;
             try
             {
-                SocketSend(":SENS:RES:RANG:UPP " + range + "\n"); // Setze Messbereich
+                SocketSend(":SENS:RES:RANG:UPP " + range.ToString().Replace(',', '.') + "\n"); // Setze Messbereich
                 SocketSend(":SENS:RES:DIG 4 \n"); // Setzte Genauigkeit
                 string value_str = SocketSendReceive("MEAS:RES? \n");
                 value_str = value_str.ToString();
@@ -206,7 +206,7 @@ namespace Geraete.Geräteklassen
             strom = false;
             try
             {
-                SocketSend(":SENS:CURR:DC:RANG " + range + "\n"); // Setze Messbereich
+                SocketSend(":SENS:CURR:DC:RANG " + range.ToString().Replace(',', '.') + "\n"); // Setze Messbereich
                 string value_str = SocketSendReceive("MEAS:CURR:DC? \n");
                 value_str = value_str.ToString();
                 value_str = value_str.Replace("\n", ""); // entferne \n
@@ -267,7 +267,7 @@ namespace Geraete.Geräteklassen
 
         public void reset()
         {
-            SocketSend("*RST? \n");
+            SocketSend("*RST\n");
         }
 
         public void waitfor()

@@ -80,6 +80,7 @@ namespace Geraete.Geräteklassen
             }
             catch
             {
+                disconnect(); // Socket schließen, damit ein späteres connect neu verbindet
                 return Error.CONNECT_FAILED;
             }
 

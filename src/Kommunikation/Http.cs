@@ -364,7 +364,7 @@ namespace Common
             }
             public HttpRequest(Extensions.URL url)
             {
-                if (!url.protokoll.StartsWith("http"))
+                if (url.protokoll != "http")
                 {
                     throw new ArgumentException($"Ungültiges Protokoll für http Anfrage. Erwartet wurde \"http\" es liegt aber \"{url.protokoll}\"vor. \"{url}\"", nameof(url));
                 }

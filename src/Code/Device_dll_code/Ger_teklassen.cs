@@ -62,7 +62,7 @@ namespace Geraete.Geräteklassen
                     IAsyncResult ar = sock.BeginConnect(ip, port, null, null);
                     bool success = ar.AsyncWaitHandle.WaitOne(1000, true);
 
-                    if (!success)
+                    if (!success || !sock.Connected)
                     {
                         sock.Close();
                         throw new ApplicationException("Failed to connect server.");
@@ -883,7 +883,9 @@ namespace Geraete.Geräteklassen
             }
             else
             {
-                string temp = get_vers();
+                string temp;
+                try { temp = get_vers(); }
+                catch { return false; } // keine Antwort auf die Versionsabfrage (timeout)
                 bool socketReady = sock.Poll(1000, SelectMode.SelectWrite);
                 bool isClosed = (sock.Available == 0);
                 if (temp == "null" || temp == "timeout")
@@ -1119,6 +1121,7 @@ namespace Geraete.Geräteklassen
                 {
                     sock.NoDelay = true;
                     verbindung = true;
+                    thr_worker = new System.Threading.Thread(worker); // je Verbindung ein neuer Worker
                     thr_worker.Start();
                     return "Verbindung hergestellt";
                 }
@@ -1137,6 +1140,7 @@ namespace Geraete.Geräteklassen
             //close the socket
             sock.Close();
             verbindung = false;
+            thr_worker.Join(); // Worker der alten Verbindung endet, bevor neu verbunden wird
         }
        
 
@@ -1323,7 +1327,8 @@ namespace Geraete.Geräteklassen
         }
         private void worker()
         {
-            version = SocketSendReceive("*IDN?\n");
+            try { version = SocketSendReceive("*IDN?\n"); }
+            catch { version = "timeout"; } // Adapter antwortet nicht: SocketSendReceive hat die Verbindung schon beendet
             string antwort2 = "";
             while (verbindung == true)
             {

@@ -166,9 +166,10 @@ namespace Geraete.Global
                 int y1 = matrix.get_y("DI-IN");
 
                 matrix.set_port(y1, matrix.get_x_pin("U2_HI"), true);
+                matrix.set_port(y1, matrix.get_x_pin("DMM_MA_LO"), false);
 
                 int y2 = matrix.get_y(121);
-                matrix.set_port(y2, matrix.get_x_pin("U2_HI"), matrix.get_x_pin("U2_HI"), false);
+                matrix.set_port(y2, matrix.get_x_pin("DMM_MA_HI"), matrix.get_x_pin("DMM_MA_LO"), false);
 
             }
 

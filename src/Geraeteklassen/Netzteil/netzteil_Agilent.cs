@@ -146,7 +146,9 @@ namespace Geraete.Geräteklassen
                 return false;
             }
 
-            string s = get_vers();
+            string s;
+            try { s = get_vers(); }
+            catch { return false; } // keine Antwort auf die Versionsabfrage (timeout)
             bool part1 = sock.Poll(1000, SelectMode.SelectWrite);
             bool part2 = (sock.Available == 0);
             if ((s == "null") || s == "timeout")
@@ -227,7 +229,7 @@ namespace Geraete.Geräteklassen
         public bool set_volt_wait(double volt)
         {
             set_volt(volt);
-            return waitVolt(volt);
+            return waitVolt_output(volt);
 
         }
 
@@ -287,6 +289,7 @@ namespace Geraete.Geräteklassen
                     }
                 }
                 counter++;
+                System.Threading.Thread.Sleep(100);
             }
 
             return false;
@@ -295,7 +298,7 @@ namespace Geraete.Geräteklassen
 
         public string reset_device()
         {
-            if (verbindung) return SocketSendReceive("*RST? \n"); else return "null";
+            if (verbindung) return SocketSend("*RST\n").ToString(); else return "null";
         }
 
 

@@ -178,7 +178,7 @@ namespace Geraete.Geräteklassen
 
         public string reset_device()
         {
-            if (verbindung) return SocketSend("*RST? \n").ToString(); else return "null";
+            if (verbindung) return SocketSend("*RST\n").ToString(); else return "null";
         }
 
         public void set_kanal(int kanal)
@@ -261,7 +261,7 @@ namespace Geraete.Geräteklassen
 
             while (counter < 10)
             {
-                double temp = System.Convert.ToDouble(get_volt(kanal));
+                double temp = System.Convert.ToDouble(get_volt_mess(kanal));
                 double soll = volt;
                 double ergebnis = temp - soll;
                 if (ergebnis > -0.5 && ergebnis < 0.5)
@@ -271,6 +271,7 @@ namespace Geraete.Geräteklassen
                     }
                 }
                 counter++;
+                System.Threading.Thread.Sleep(100);
             }
 
             return false;

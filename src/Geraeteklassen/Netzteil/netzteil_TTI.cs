@@ -249,7 +249,7 @@ namespace Geraete.Geräteklassen
 
             while (counter < 10)
             {
-                double temp = System.Convert.ToDouble(get_volt(kanal));
+                double temp = System.Convert.ToDouble(get_volt_mess(kanal));
                 double soll = volt;
                 double ergebnis = temp - soll;
                 if (ergebnis > -0.5 && ergebnis < 0.5)
@@ -259,6 +259,7 @@ namespace Geraete.Geräteklassen
                     }
                 }
                 counter++;
+                System.Threading.Thread.Sleep(100);
             }
 
             return false;

@@ -83,7 +83,7 @@ namespace Prüfsystem.Global
 
             temp = Math.Round(temp, 2);
             allg.debug_log += "volt_halbe() Halb:" + temp.ToString();
-            return temp.ToString();
+            return temp.ToString().Replace(",", ".");
         }
 
         public void set_volt(string volt1, string volt2,bool ueberspannung = false)

@@ -292,8 +292,8 @@ namespace Geraete.Global
             if (agi_netzteil1 != null && kanal == 1) return agi_netzteil1.get_volt_mess();
             else if (agi_netzteil2 != null && kanal == 2) return agi_netzteil2.get_volt_mess();
             else if (tti_dual != null && kanal != 0) return tti_dual.get_volt_mess(kanal);
-            else if (tti_sing1 != null && kanal == 1) return tti_sing1.get_volt_mess(1);
-            else if (tti_sing2 != null && kanal == 2) return tti_sing2.get_volt_mess(1);
+            else if (tti_sing1 != null && kanal == 1) return tti_sing1.get_volt_mess(1) + tti_sing1.get_volt_mess(2);
+            else if (tti_sing2 != null && kanal == 2) return tti_sing2.get_volt_mess(1) + tti_sing2.get_volt_mess(2);
             else if (hmp_netzteil != null && kanal != 0) return hmp_netzteil.get_volt_mess(kanal);
             return double.NaN;
         }

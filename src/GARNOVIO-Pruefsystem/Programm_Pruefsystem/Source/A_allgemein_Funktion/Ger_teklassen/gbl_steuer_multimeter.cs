@@ -52,7 +52,7 @@ namespace Prüfsystem.Global
 
                 if (Convert.ToDouble(messbereich.Replace(".", ",")) > 10)
                     messbereich = "100";
-                else if (Convert.ToDouble(messbereich.Replace(".", ",")) < 10 && Convert.ToDouble(messbereich.Replace(".", ",")) >= 1)
+                else if (Convert.ToDouble(messbereich.Replace(".", ",")) <= 10 && Convert.ToDouble(messbereich.Replace(".", ",")) >= 1)
                     messbereich = "10";
                 else if (Convert.ToDouble(messbereich.Replace(".", ",")) < 1 && Convert.ToDouble(messbereich.Replace(".", ",")) >= 0.1)
                     messbereich = "1";
@@ -94,7 +94,7 @@ namespace Prüfsystem.Global
 
                 if (Convert.ToDouble(messbereich.Replace(".", ",")) > 10)
                     messbereich = "100";
-                else if (Convert.ToDouble(messbereich.Replace(".", ",")) < 10 && Convert.ToDouble(messbereich.Replace(".", ",")) >= 1)
+                else if (Convert.ToDouble(messbereich.Replace(".", ",")) <= 10 && Convert.ToDouble(messbereich.Replace(".", ",")) >= 1)
                     messbereich = "10";
                 else if (Convert.ToDouble(messbereich.Replace(".", ",")) < 1 && Convert.ToDouble(messbereich.Replace(".", ",")) >= 0.1)
                     messbereich = "1";
