@@ -1,5 +1,5 @@
 // Stand-ins für die Multimeter: Keithley am GPIB (Modell für den NI-488.2-Stand-in) und Keysight-DMM über LAN
-// (TCP-Server auf 127.0.0.1, Port frei wählbar). Beide merken sich die eingestellte Messfunktion und antworten
+// (TCP-Server auf 127.0.0.1, Port frei wählbar). Beide merken sich die eingestellte Messfunktion (der Keithley auch den Messbereich) und antworten
 // auf jede Messabfrage mit dem Wert, den der Test für diese Funktion angelegt hat.
 using System;
 using System.Collections.Generic;

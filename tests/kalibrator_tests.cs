@@ -71,6 +71,10 @@ namespace Geraete.Tests
             var gpib = new kalibrator_martel3001_gpib(allg, 0, 5, 0);
             kalibrieren(new gbl_steuer_kalibrator(allg, gpib), martel);
             gpib.disconnect();
+
+            var ohne_geraet = new kalibrator_martel3001_gpib(allg, 0, 6, 0);
+            Assert.True(ohne_geraet.connect());
+            Assert.False(ohne_geraet.get_socket_state()); // an der Adresse antwortet kein Gerät
         }
 
         [Fact]

@@ -178,6 +178,7 @@ namespace Geraete.Tests
 
             var ohne_geraet = new keithley_gpib(3, 30, 0);
             ohne_geraet.open_socket();
+            Assert.False(ohne_geraet.get_socket_state());
             Assert.Contains("Fehler bei der Kommunikation", Assert.Throws<Exception>(() => ohne_geraet.get_wiederstand(10, ref wert)).Message);
             Assert.Equal("Ungültiger Messwert", ohne_geraet.get_strom_multi("1"));
         }

@@ -100,7 +100,9 @@ namespace Geraete.Geräteklassen
             {
                 return false;
             }
-            string suppe = get_identifikation();
+            string suppe;
+            try { suppe = get_identifikation(); }
+            catch { return false; } // keine Antwort vom Multimeter
             if (suppe == "null" || suppe == "timeout")
             {
                 return false;

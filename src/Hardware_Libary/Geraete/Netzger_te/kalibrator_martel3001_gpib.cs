@@ -79,7 +79,7 @@ namespace Geraete.Geräteklassen
             {
                 string idn = "";
                 get_idn(ref idn);
-                if(idn == "null" || idn == "timeout")
+                if(idn == "null" || idn == "timeout" || idn == "")
                         return false;
                 verbindung = true;
                 return true;
@@ -94,7 +94,7 @@ namespace Geraete.Geräteklassen
             {
                 idn = write_read("*IDN?");
             }
-            catch (System.IO.IOException e)
+            catch (Exception e) when (e is System.IO.IOException || e is NationalInstruments.NI4882.GpibException) // kein Gerät oder keine Antwort
             {
                 allg.debug_log += "cls_martel3001 get_idn Error: " + e.Message;
             }
