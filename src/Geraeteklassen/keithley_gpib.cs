@@ -100,10 +100,10 @@ namespace Geraete.Geräteklassen
             {
                 return false;
             }
-            string suppe;
-            try { suppe = get_identifikation(); }
+            string identifikation;
+            try { identifikation = get_identifikation(); }
             catch { return false; } // keine Antwort vom Multimeter
-            if (suppe == "null" || suppe == "timeout")
+            if (identifikation == "null" || identifikation == "timeout")
             {
                 return false;
             }
