@@ -115,12 +115,9 @@ namespace Geraete.Geräteklassen
             }
             else
             {
-                string temp = "ddf";
-                bool socketReady = sock.Poll(1000, SelectMode.SelectWrite);
+                bool socketReady = sock.Poll(1000, SelectMode.SelectWrite);   //get_vers kann bei der Cubedatei nicht funktionieren.
                 bool isClosed = (sock.Available == 0);
-                if (temp == "null" || temp == "timeout")
-                    return false;   //get_vers kann bei der Cubedatei nicht funktionieren.
-                else if (!socketReady && isClosed)
+                if (!socketReady && isClosed)
                 {
                     verbindung = false;
                     return false;
@@ -1335,18 +1332,18 @@ namespace Geraete.Geräteklassen
                 try
                 {
                     //request inputs via telegram pins_get
-                    int input1 = Convert.ToInt32(SocketSendReceive("pins_get\n").ToString().Replace("OK ", "").Replace("\n", ""));
+                    int input1 = Convert.ToInt32(SocketSendReceive("pins_get\n").Replace("OK ", "").Replace("\n", ""));
                     //Convert integer to bit representation
                     inouts = Convert.ToString(input1, 2);
                     inouts = inouts.PadLeft(16, '0');
 
                     if (open == true)
                     {
-                        antwort2 = SocketSendReceive("pwm_set " + servo_oeffen.servo_pos_open_compare.ToString() + " " + servo_oeffen.servo_pos_open_top.ToString() + '\n').ToString();
+                        antwort2 = SocketSendReceive("pwm_set " + servo_oeffen.servo_pos_open_compare.ToString() + " " + servo_oeffen.servo_pos_open_top.ToString() + '\n');
                         Thread.Sleep(100);
                         if (get_adapter_state() != 2)
                         {
-                            antwort2 = SocketSendReceive("pwm_set " + servo_geschlossen.servo_pos_open_compare.ToString() + " " + servo_geschlossen.servo_pos_open_top.ToString() + '\n').ToString();
+                            antwort2 = SocketSendReceive("pwm_set " + servo_geschlossen.servo_pos_open_compare.ToString() + " " + servo_geschlossen.servo_pos_open_top.ToString() + '\n');
                             open = false;
                         }
                     }

@@ -91,7 +91,7 @@ namespace Geraete.Global
                     steuer_io.set_Xport_DO_Spannungsmessung(true, ref error);
                     Thread.Sleep(100);
                     double retval = 0;
-                    keysight_multi.get_spannung_dc(Convert.ToDouble(messbereich), ref retval);
+                    keysight_multi.get_spannung_dc(messbereich, ref retval);
                     steuer_io.set_Xport_DO_Spannungsmessung(false, ref error);
                     return retval;
                 }
@@ -100,14 +100,14 @@ namespace Geraete.Global
                     steuer_io.set_spannung_messung_aktor_weiterleitung(true, ref error);
                     Thread.Sleep(100);
                     double retval = 0;
-                    keysight_multi.get_spannung_dc(Convert.ToDouble(messbereich), ref retval);
+                    keysight_multi.get_spannung_dc(messbereich, ref retval);
                     steuer_io.set_spannung_messung_aktor_weiterleitung(false, ref error);
                     return retval;
                 }
                 else
                 {
                     retVal = 0;
-                    keysight_multi.get_spannung_dc(Convert.ToDouble(messbereich), ref retVal);
+                    keysight_multi.get_spannung_dc(messbereich, ref retVal);
 
                     if (kanal == 108)
                     {
@@ -139,7 +139,7 @@ namespace Geraete.Global
             else if (keysight_multi != null)
             {
                 double retval1 = 0;
-                keysight_multi.get_wiederstand(Convert.ToDouble(messbereich), ref retval1);
+                keysight_multi.get_wiederstand(messbereich, ref retval1);
                 return retval1;
             }
             return double.NaN;
@@ -164,7 +164,7 @@ namespace Geraete.Global
             else if (keysight_multi != null)
             {
                 double retval = 0;
-                keysight_multi.get_strom_dc(Convert.ToDouble(messbereich), ref retval);
+                keysight_multi.get_strom_dc(messbereich, ref retval);
                 return retval;
             }
             return double.NaN;

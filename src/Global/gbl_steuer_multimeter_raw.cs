@@ -65,7 +65,7 @@ namespace Geraete.Global
             }else if(keysight_multimeter != null)
             {
                 double retval = 0;
-                keysight_multimeter.get_spannung_dc(Convert.ToDouble(messbereich), ref retval);
+                keysight_multimeter.get_spannung_dc(messbereich, ref retval);
                 if (retval <= 0.0001 && retval >= -0.0001) //rauschen rausfiltern
                     retval = 0;
                 return retval;
@@ -88,7 +88,7 @@ namespace Geraete.Global
             }else if(keysight_multimeter != null)
             {
                 double retval = 0;
-                keysight_multimeter.get_wiederstand(Convert.ToDouble(messbereich), ref retval);
+                keysight_multimeter.get_wiederstand(messbereich, ref retval);
                 return retval;
             }
             return double.NaN;
@@ -110,7 +110,7 @@ namespace Geraete.Global
             }else if(keysight_multimeter != null)
             {
                 double retval = 0;
-                keysight_multimeter.get_strom_dc(Convert.ToDouble(messbereich), ref retval);
+                keysight_multimeter.get_strom_dc(messbereich, ref retval);
                 return retval;
             }
             return double.NaN;

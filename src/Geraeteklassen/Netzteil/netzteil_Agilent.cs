@@ -168,7 +168,7 @@ namespace Geraete.Geräteklassen
 
         public bool get_output_sate()
         {
-            string t = SocketSendReceive("OUTP?\n").ToString();
+            string t = SocketSendReceive("OUTP?\n");
             if (t != "1\n")
                 return false;
             else return true;
@@ -177,17 +177,17 @@ namespace Geraete.Geräteklassen
 
         public double get_volt()
         {
-            return double.Parse(SocketSendReceive("VOLT?\n").ToString().Replace('.', ','));
+            return double.Parse(SocketSendReceive("VOLT?\n").Replace('.', ','));
         }
 
         public double get_curr()
         {
-            return double.Parse(SocketSendReceive("CURR?\n").ToString().Replace('.', ','));
+            return double.Parse(SocketSendReceive("CURR?\n").Replace('.', ','));
         }
 
         public double get_volt_mess()
         {
-            string temp2 = SocketSendReceive($"MEAS:VOLT?\n").ToString();
+            string temp2 = SocketSendReceive($"MEAS:VOLT?\n");
 
             string temp = (temp2.Substring(0, temp2.Length - 1)).Replace(".", ",");
             double volt = double.Parse(temp);
@@ -201,7 +201,7 @@ namespace Geraete.Geräteklassen
         public double get_curr_mess()
         {
 
-            string temp = SocketSendReceive($"MEAS:CURR?\n").ToString().Replace('.', ',');
+            string temp = SocketSendReceive($"MEAS:CURR?\n").Replace('.', ',');
             double strom = System.Convert.ToDouble(temp);
             if (strom < 0 && strom > -0.01)
             {
@@ -256,9 +256,9 @@ namespace Geraete.Geräteklassen
             int counter = 0;
             while (counter < 10)
             {
-                double temp = System.Convert.ToDouble(get_volt());
+                double temp = get_volt();
 
-                if (temp - System.Convert.ToDouble(volt) > -0.5 && temp - System.Convert.ToDouble(volt) < 0.5)
+                if (temp - volt > -0.5 && temp - volt < 0.5)
                 {
                     {
                         return true;
@@ -279,9 +279,8 @@ namespace Geraete.Geräteklassen
             int counter = 0;
             while (counter < 10)
             {
-                double temp = System.Convert.ToDouble(get_volt_mess());
-                double soll = volt;
-                double ergebnis = temp - soll;
+                double temp = get_volt_mess();
+                double ergebnis = temp - volt;
                 if (ergebnis > -0.5 && ergebnis < 0.5)
                 {
                     {

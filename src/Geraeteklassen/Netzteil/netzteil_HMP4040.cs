@@ -199,20 +199,20 @@ namespace Geraete.Geräteklassen
         public double get_volt(int kanal)
         {
             set_kanal(kanal);
-            return System.Convert.ToDouble(SocketSendReceive("VOLT?\n").ToString().Replace("\n", "").Replace('.', ','));
+            return System.Convert.ToDouble(SocketSendReceive("VOLT?\n").Replace("\n", "").Replace('.', ','));
         }
 
         public double get_curr(int kanal)
         {
             set_kanal(kanal);
-            return System.Convert.ToDouble(SocketSendReceive("CURR?\n").ToString().Replace("\n", "").Replace('.', ','));
+            return System.Convert.ToDouble(SocketSendReceive("CURR?\n").Replace("\n", "").Replace('.', ','));
         }
 
         public double get_volt_mess(int kanal)
         {
             set_kanal(kanal);
 
-            string temp2 = SocketSendReceive($"MEAS:VOLT?\n").ToString();
+            string temp2 = SocketSendReceive($"MEAS:VOLT?\n");
 
             string temp = (temp2.Substring(0, temp2.Length - 1)).Replace(".", ",").Replace("V", "");
             double volt = double.Parse(temp);
@@ -227,7 +227,7 @@ namespace Geraete.Geräteklassen
         {
             set_kanal(kanal);
 
-            string temp = SocketSendReceive($"MEAS:CURR?\n").ToString().Replace('.', ',');
+            string temp = SocketSendReceive($"MEAS:CURR?\n").Replace('.', ',');
             double strom = System.Convert.ToDouble(temp);
             if (strom < 0 && strom > -0.01)
             {
@@ -261,9 +261,8 @@ namespace Geraete.Geräteklassen
 
             while (counter < 10)
             {
-                double temp = System.Convert.ToDouble(get_volt_mess(kanal));
-                double soll = volt;
-                double ergebnis = temp - soll;
+                double temp = get_volt_mess(kanal);
+                double ergebnis = temp - volt;
                 if (ergebnis > -0.5 && ergebnis < 0.5)
                 {
                     {

@@ -177,7 +177,7 @@ namespace Geraete.Geräteklassen
 
         public bool get_output_sate(int kanal)
         {
-            string t = SocketSendReceive($"OP{kanal}?\n").ToString();
+            string t = SocketSendReceive($"OP{kanal}?\n");
             if (t != "1\r\n")
                 return false;
             else return true;
@@ -186,17 +186,17 @@ namespace Geraete.Geräteklassen
 
         public double get_volt(int kanal)
         {
-            return double.Parse(SocketSendReceive($"V{kanal}?\n").ToString().Substring(3).Replace("\n", "").Replace('.', ','));
+            return double.Parse(SocketSendReceive($"V{kanal}?\n").Substring(3).Replace("\n", "").Replace('.', ','));
         }
 
         public double get_curr(int kanal)
         {
-            return double.Parse(SocketSendReceive($"I{kanal}?\n").ToString().Substring(3).Replace("\n", "").Replace('.', ','));
+            return double.Parse(SocketSendReceive($"I{kanal}?\n").Substring(3).Replace("\n", "").Replace('.', ','));
         }
 
         public double get_volt_mess(int kanal)
         {
-            string temp2 = SocketSendReceive($"V{kanal}O?\n").ToString();
+            string temp2 = SocketSendReceive($"V{kanal}O?\n");
 
             string temp = (temp2.Substring(0, temp2.Length - 1)).Replace(".", ",").Replace("V", "");
             double volt = double.Parse(temp);
@@ -210,7 +210,7 @@ namespace Geraete.Geräteklassen
         public double get_curr_mess(int kanal)
         {
 
-            string temp = SocketSendReceive($"I{kanal}O?\n").ToString().Replace("A", "").Replace(".", ",");
+            string temp = SocketSendReceive($"I{kanal}O?\n").Replace("A", "").Replace(".", ",");
             double strom = System.Convert.ToDouble(temp);
             if (strom < 0 && strom > -0.01)
             {
@@ -249,9 +249,8 @@ namespace Geraete.Geräteklassen
 
             while (counter < 10)
             {
-                double temp = System.Convert.ToDouble(get_volt_mess(kanal));
-                double soll = volt;
-                double ergebnis = temp - soll;
+                double temp = get_volt_mess(kanal);
+                double ergebnis = temp - volt;
                 if (ergebnis > -0.5 && ergebnis < 0.5)
                 {
                     {
