@@ -149,14 +149,14 @@ namespace Geraete.Geräteklassen
             string s;
             try { s = get_vers(); }
             catch { return false; } // keine Antwort auf die Versionsabfrage (timeout)
-            bool part1 = sock.Poll(1000, SelectMode.SelectWrite);
-            bool part2 = (sock.Available == 0);
+            bool socketReady = sock.Poll(1000, SelectMode.SelectWrite);
+            bool isClosed = (sock.Available == 0);
             if ((s == "null") || s == "timeout")
             {
                 return false;
 
             }
-            else if (!part1 & part2)
+            else if (!socketReady & isClosed)
             {
                 verbindung = false;
                 return false;
