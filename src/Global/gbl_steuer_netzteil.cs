@@ -302,7 +302,7 @@ namespace Geraete.Global
         /// <summary>
         /// Strom einstellen
         /// </summary>
-        public void setStrom(double strom, int Channel = 0)
+        public void setStrom(double strom, int Channel = 1)
         {
             set_curr(Channel, strom);
         }
@@ -310,7 +310,7 @@ namespace Geraete.Global
         /// <summary>
         /// Spannung einstellen
         /// </summary>
-        public void setSpannung(double spannung, int Channel = 0)
+        public void setSpannung(double spannung, int Channel = 1)
         {
             set_volt(Channel, spannung);
         }

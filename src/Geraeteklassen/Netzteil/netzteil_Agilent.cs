@@ -26,6 +26,7 @@ namespace Geraete.Geräteklassen
             #region try catch open socket 
             try
             {
+                sock?.Close(); // alte Verbindung schließen, bevor neu verbunden wird
                 sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
                 var result = sock.BeginConnect(ip, port, null, null);
@@ -60,6 +61,7 @@ namespace Geraete.Geräteklassen
             catch
             {
                 verbindung = false;
+                sock?.Close();
                 throw new Exception("Fehler! Verbindung fehlgeschlagen!");
             }
             #endregion
@@ -69,6 +71,7 @@ namespace Geraete.Geräteklassen
         {
             sock.Shutdown(SocketShutdown.Both);
             sock.Close();
+            verbindung = false;
         }
         private bool SocketSend(string send)
         {

@@ -460,9 +460,9 @@ namespace Prüfsystem.Global
             else if (tti_dual != null && kanal != 0)
                 return tti_dual.get_volt_mess(kanal);
             else if (tti_sing1 != null && kanal == 1)
-                return tti_sing1.get_volt_mess(1);
+                return (double.Parse(tti_sing1.get_volt_mess(1).Replace(",", "."), CultureInfo.InvariantCulture) + double.Parse(tti_sing1.get_volt_mess(2).Replace(",", "."), CultureInfo.InvariantCulture)).ToString().Replace(",", "."); // beide Ausgänge in Reihe
             else if (tti_sing2 != null && kanal == 2)
-                return tti_sing2.get_volt_mess(1);
+                return (double.Parse(tti_sing2.get_volt_mess(1).Replace(",", "."), CultureInfo.InvariantCulture) + double.Parse(tti_sing2.get_volt_mess(2).Replace(",", "."), CultureInfo.InvariantCulture)).ToString().Replace(",", ".");
             else if (hmp_netzteil != null && kanal != 0)
                 return hmp_netzteil.get_volt_mess(kanal);
             else
