@@ -109,7 +109,7 @@ namespace Geraete.Geräteklassen
             double strom = 0;
             write("ISO_MEAS DCI");
             e_st = write_read("VAL?").Split(',')[0];
-            strom = double.Parse(e_st, CultureInfo.InvariantCulture);
+            strom = e_st == "" ? double.NaN : double.Parse(e_st, CultureInfo.InvariantCulture); // leer: nicht verbunden
             return strom;
         }
         /// <summary>
@@ -124,7 +124,7 @@ namespace Geraete.Geräteklassen
             string e_st = "";
             double strom = 0;
             e_st = write_read("VAL?").Split(',')[0];
-            strom = double.Parse(e_st, CultureInfo.InvariantCulture);
+            strom = e_st == "" ? double.NaN : double.Parse(e_st, CultureInfo.InvariantCulture); // leer: nicht verbunden
             return strom;
 
         }

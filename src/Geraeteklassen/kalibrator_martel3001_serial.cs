@@ -84,6 +84,7 @@ namespace Geraete.Geräteklassen
             if (!mySerialPort.IsOpen)
             {
                 allg.debug_log += "cls_martel3001 write_read nicht verbunden ";
+                return;
             }
             mySerialPort.WriteLine(send);
         }
@@ -123,7 +124,7 @@ namespace Geraete.Geräteklassen
             helfer = write_read("VAL?");
             //filtert wert heraus
             helfer = helfer.Split(',')[0];
-            wert = double.Parse(helfer, System.Globalization.CultureInfo.InvariantCulture);  //strom
+            wert = helfer == "" ? double.NaN : double.Parse(helfer, System.Globalization.CultureInfo.InvariantCulture);  //strom, leer: nicht verbunden
 
             return wert;
         }
@@ -147,7 +148,7 @@ namespace Geraete.Geräteklassen
             helfer = write_read("VAL?");
             //filtert wert heraus
             helfer = helfer.Split(',')[0];
-            wert = double.Parse(helfer, System.Globalization.CultureInfo.InvariantCulture);  //Spannung
+            wert = helfer == "" ? double.NaN : double.Parse(helfer, System.Globalization.CultureInfo.InvariantCulture);  //Spannung, leer: nicht verbunden
 
             return wert;
         }

@@ -153,12 +153,12 @@ namespace Geraete.Geräteklassen
             // sende idn
             if(get_idn(ref temp) != Error.OK) // verbindung unterbrochen
             {
-                sock = null;
+                disconnect();
                 return false;
             }
             if (!isConnectedPole & bufferEmpty) // verbindung unterbrochen
             {
-                sock = null;
+                disconnect();
                 return false;
             }
             return true;
@@ -237,7 +237,8 @@ namespace Geraete.Geräteklassen
                 return err;
             if (answer.Length == 1) // ungültige Antwort
                 return Error.INVALID_ANSWER;
-            value = double.Parse(answer, System.Globalization.CultureInfo.InvariantCulture);
+            try { value = double.Parse(answer, System.Globalization.CultureInfo.InvariantCulture); }
+            catch { return Error.INVALID_ANSWER; } // z. B. Fehlermeldung statt Zahl
             return Error.OK;
         }
 
@@ -259,7 +260,8 @@ namespace Geraete.Geräteklassen
                 return err;
             if (answer.Length == 1) // ungültige Antwort
                 return Error.INVALID_ANSWER;
-            value = double.Parse(answer, System.Globalization.CultureInfo.InvariantCulture);
+            try { value = double.Parse(answer, System.Globalization.CultureInfo.InvariantCulture); }
+            catch { return Error.INVALID_ANSWER; } // z. B. Fehlermeldung statt Zahl
             return Error.OK;
         }
 
@@ -281,7 +283,8 @@ namespace Geraete.Geräteklassen
                 return err;
             if (answer.Length == 1) // ungültige Antwort
                 return Error.INVALID_ANSWER;
-            value = double.Parse(answer, System.Globalization.CultureInfo.InvariantCulture);
+            try { value = double.Parse(answer, System.Globalization.CultureInfo.InvariantCulture); }
+            catch { return Error.INVALID_ANSWER; } // z. B. Fehlermeldung statt Zahl
             return Error.OK;
         }
 

@@ -44,9 +44,10 @@ namespace Geraete.Geräteklassen
 
         public void close_socket()
         {
+            verbindung = false;
             iChannel = null;
-            eLast.Utility.Reset();
-            eLast.Close();
+            eLast?.Utility.Reset(); // nichts zu schließen, wenn nie verbunden wurde
+            eLast?.Close();
         }
 
         public bool get_socket_state() // returned true wenn Netzteil verbunden ist
