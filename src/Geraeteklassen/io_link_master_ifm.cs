@@ -102,7 +102,7 @@ namespace Geraete.Geräteklassen
         /// </summary>
         public bool isReady()
         {
-            string path = "/iolinkmaster/port[" + port + "]/iolinkdevice/status/getdata";
+            string path = "iolinkmaster/port[" + port + "]/iolinkdevice/status/getdata";
             url.path = "/" + path;
             string jsonRequest = "{\n" +
                       "\"code\":\"request\",\n" +

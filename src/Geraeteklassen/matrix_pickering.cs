@@ -65,6 +65,7 @@ namespace Geraete.Geräteklassen
         public void close_socket()
         {
             int status = PicmlxModule.Disconnect(session);
+            verbindung = false;
         }
 
         public bool get_socket_state() // returned true wenn Netzteil verbunden ist

@@ -81,10 +81,10 @@ namespace Geraete.Geräteklassen
             }
             catch
             {
+                disconnect(); // Socket schließen, damit spätere Aufrufe nicht verbunden annehmen
                 return Error.CONNECT_FAILED;
             }
-            crosspoint_clear(); // stsllt sicher dass im Start setzung alle evrbindungen getrennt sind
-            return Error.OK;
+            return crosspoint_clear(); // stsllt sicher dass im Start setzung alle evrbindungen getrennt sind
         }
 
         public Error connect (string ip_v4 )

@@ -129,7 +129,7 @@ namespace Common
                     {
                         if (i + j >= data.Count || data[i + j] != pattern[j])
                         {
-                            i += j;
+                            i += Math.Max(j - 1, 0); // nächster Versuch ab der abweichenden Stelle (i++ der Schleife)
                             break;
                         }
                     }
@@ -463,7 +463,7 @@ namespace Common
                     }
                     catch
                     {
-                        if (i > retrys) throw;
+                        if (i >= retrys) throw; // ein Versuch und retrys Wiederholungen
                     }
                     i++;
                 } while (true);
@@ -472,7 +472,15 @@ namespace Common
         private static bool TryGetIpFromHost(string host, out IPAddress addr)
         {
             addr = IPAddress.None;
-            var hosts = Dns.GetHostAddresses(host);
+            IPAddress[] hosts;
+            try
+            {
+                hosts = Dns.GetHostAddresses(host);
+            }
+            catch (SocketException) // Name nicht auflösbar
+            {
+                return false;
+            }
             if (hosts.Length > 0)
             {
                 addr = hosts[0];
